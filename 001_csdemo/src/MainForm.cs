@@ -807,9 +807,10 @@ namespace csdemo
 
 			  /* Open the Controller */
 			  Controller = new Mcapi();
-			  short id = 0;
-			  // The first attempt always uses ID 0. After a failure, the selection dialog opens on
-			  // the last ID tried and loops until an open succeeds or the user cancels.
+			  short id = current_id;
+			  // The first attempt uses the saved ID (0 without csdemo.ini). After a failure, the
+			  // selection dialog opens on the last ID tried and loops until an open succeeds or the
+			  // user cancels.
 			  while (OpenController(id) != Mcapi.Error.ERROR_SUCCESS)
 			  {
 				  if ((id = Mcdlg.SelectController(this.Handle, id, Mcdlg.SCF_DEFAULT, null)) < 0)

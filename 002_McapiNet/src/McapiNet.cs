@@ -56,6 +56,19 @@ namespace McapiNet
             NoOutputMode = 0x1000,
         }
 
+        /// <summary>
+        /// The flags of single calls. Those passed together to one call have bits of their own.
+        /// </summary>
+        public const Flags SCF_DEFAULT = Flags.None;
+        public const Flags SF_DEFAULT = Flags.None;
+        public const Flags MDF_MATCH = (Flags)0x0004;
+        public const Flags CAF_ENABLE = (Flags)0x2000;
+        public const Flags CAF_AUTO_INIT = (Flags)0x4000;
+        public const Flags RDF_AXIS_SETTINGS = (Flags)0x0001;
+        public const Flags RDF_AUTO_INIT = (Flags)0x0002;
+        public const Flags SDF_AXIS_SETTINGS = (Flags)0x0001;
+        public const Flags SDF_FLASH = (Flags)0x0002;
+
         #region McdlgDLLImports
         /// <summary>
         /// Only the 64-bit build of the dialog library is named, so the hosting process must run as

@@ -13,7 +13,7 @@
 enum { SB_AXIS_ON = 0x0001, SB_FATAL_FOLLOW = 0x0002, SB_IN_POSITION = 0x0004, OP_AT_TARGET = 0x0008,
 	SB_DIR = 0x0010, SB_PLIM = 0x0020, SB_MLIM = 0x0040, SB_HOME = 0x0080, SB_INDEXER = 0x0100,
 	SB_AMPFAULT = 0x0200 };
-enum { OP_AUTO_INIT = 0x0001, OP_RESET = 0x0002 };
+#define OP_RESET 0x0002	/* Open: power-on state; OP_AUTO_INIT means nothing here */
 
 struct param { int cbSize, NumberAxes; };
 struct axis_config { int cbSize, ModuleType, MotorType; };

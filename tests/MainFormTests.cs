@@ -327,6 +327,9 @@ namespace Tests
 			Click("menuSetupScaling");
 			Click("menuSetupReset");
 			Assert.Equal(1000.0, Scale());
+			Answer("0\n");
+			Click("menuSetupController");
+			Assert.Equal(1000.0, Scale());
 			Click("menuSetupAutoInit");
 			Assert.False(Field<MenuItem>("menuSetupAutoInit").Checked);
 		}

@@ -31,6 +31,8 @@ static const char *modules[][2] =
 	{ "ST", "Stepper module" },
 };
 static const char *motors[] = { "servo", "open-loop stepper", "closed-loop stepper" };
+#define CONTROLLER(type) controllers[(type) > 0 && (type) <= CT_ISA ? (type) : 0]
+enum { ANY, NON_ZERO, POSITIVE };	/* the numbers that ask takes */
 
 static char *describe(const char *const *names, int flags, char *buffer, int size)
 {
@@ -42,7 +44,7 @@ static char *describe(const char *const *names, int flags, char *buffer, int siz
 
 char *MCDLG_ControllerDescEx(int type, int flags, char *buffer, int size)
 {
-	return describe(controllers[type > 0 && type <= CT_ISA ? type : 0], flags, buffer, size);
+	return describe(CONTROLLER(type), flags, buffer, size);
 }
 
 char *MCDLG_ModuleDescEx(int type, int flags, char *buffer, int size)
@@ -54,7 +56,7 @@ char *MCDLG_ModuleDescEx(int type, int flags, char *buffer, int size)
 char *MCDLG_CommandFileExt(int type, int flags, char *buffer, int size)
 {
 	if (size > 0)
-		snprintf(buffer, size, "%s", controllers[type > 0 && type <= CT_ISA ? type : 0][2]);
+		snprintf(buffer, size, "%s", CONTROLLER(type)[2]);
 	return buffer;
 }
 
@@ -71,9 +73,9 @@ static int answer(char *line, int size)
 	return got == 1 || n > 0;
 }
 
-/* Asks for a number, showing *value, until one is given that is non-zero (and positive when
-   positive is set); an empty answer keeps *value. Returns 0 when input ends. */
-static int ask(const char *prompt, double *value, int positive)
+/* Asks for a number, showing *value, until one that the rule takes is given; an empty answer
+   keeps *value. Returns 0 when input ends. */
+static int ask(const char *prompt, double *value, int rule)
 {
 	char line[64], *end;
 	double v;
@@ -88,7 +90,7 @@ static int ask(const char *prompt, double *value, int positive)
 		if (!*line)
 			return 1;
 		v = strtod(line, &end);
-		if (end != line && !*end && v != 0 && (v > 0 || !positive))
+		if (end != line && !*end && (rule == ANY || v != 0) && (rule != POSITIVE || v > 0))
 		{
 			*value = v;
 			return 1;
@@ -105,17 +107,7 @@ short MCDLG_SelectController(void *hwnd, short CurrentID, int flags, const char 
 	printf("%s\n", title ? title : "Select Controller");
 	for (i = 0; (c = mc_installed(i)); i++)
 		printf("  ID %d  %s\n", c->id, MCDLG_ControllerDescEx(c->type, 0, desc, sizeof desc));
-	for (;;)
-	{
-		printf("Controller ID [%d]: ", (int)id);
-		if (!answer(desc, sizeof desc))
-		{
-			printf("\n");
-			return -1;
-		}
-		if (!*desc || sscanf(desc, "%lf", &id) == 1)
-			return (short)id;
-	}
+	return ask("Controller ID", &id, ANY) ? (short)id : -1;
 }
 
 int MCDLG_ControllerInfo(void *hwnd, short hCtlr, int flags, const char *title)
@@ -141,7 +133,7 @@ int MCDLG_ConfigureAxis(void *hwnd, short hCtlr, short axis, int flags, const ch
 		return error;
 	printf("%s\nAxis %d: %s, %s motor\n", title ? title : "Configure Axis", axis,
 		MCDLG_ModuleDescEx(a->module, 0, desc, sizeof desc), motors[a->motor]);
-	ask("Speed (units per second)", &a->speed, 1);
+	ask("Speed (units per second)", &a->speed, POSITIVE);
 	return ERROR_SUCCESS;
 }
 
@@ -152,7 +144,7 @@ int MCDLG_Scaling(void *hwnd, short hCtlr, short axis, int flags, const char *ti
 	if (error)
 		return error;
 	printf("%s\nAxis %d\n", title ? title : "Scaling", axis);
-	ask("Scale", &a->scale, 0);
+	ask("Scale", &a->scale, NON_ZERO);
 	return ERROR_SUCCESS;
 }
 

@@ -21,8 +21,6 @@ namespace Tests
 
 		public override void Dispose()
 		{
-			Field<System.Timers.Timer>("UpdateTimer").Stop();
-			Field<Mcapi>("Controller").Close();
 			form.Dispose();
 			base.Dispose();
 		}
@@ -45,6 +43,8 @@ namespace Tests
 			};
 			user.Start();
 			form = new MainForm();
+			// the tests tick by hand; a tick before the window exists would run off the UI thread
+			Field<System.Timers.Timer>("UpdateTimer").Stop();
 			form.Show();
 			user.Dispose();
 		}

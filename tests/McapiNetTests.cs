@@ -45,6 +45,12 @@ namespace Tests
 			led.RightToLeft = RightToLeft.Yes;
 			Assert.Equal(Color.Lime.ToArgb(), Lamp(led, 56).ToArgb());
 			Assert.NotEqual(Color.Lime.ToArgb(), Lamp(led, 6).ToArgb());
+			// a new caption is painted
+			bool invalidated = false;
+			led.CreateControl();
+			led.Invalidated += delegate { invalidated = true; };
+			led.Text = "Index";
+			Assert.True(invalidated);
 		}
 
 		[Fact]

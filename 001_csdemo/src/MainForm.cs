@@ -133,6 +133,16 @@ namespace csdemo
 		/// </summary>
 		protected override void Dispose( bool disposing )
 		{
+			if( disposing )
+			{
+				if (components != null)
+				{
+					components.Dispose();
+				}
+				UpdateTimer.Dispose();
+				if (Controller != null)
+					Controller.Close();
+			}
 			base.Dispose( disposing );
 		}
 
@@ -830,8 +840,8 @@ namespace csdemo
 		  /// </summary>
 		  private void UpdateTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
 		  {
-			  // An axis change, controller change or motor-on reopens the axis, which refreshes
-			  // the readout precision and operating mode.
+			  // An axis change, controller change, scaling or motor-on reopens the axis, which
+			  // refreshes the readout precision and operating mode.
 			  if (Axis != OldAxis)
 			  {
 				  OldAxis = Axis;
@@ -1098,6 +1108,7 @@ namespace csdemo
 		  private void menuSetupScaling_Click(object sender, System.EventArgs e)
 		  {
 			  Mcdlg.Scaling( this.Handle, Controller, Axis, Mcdlg.CAF_ENABLE | Mcdlg.CAF_AUTO_INIT, null );
+			  OldAxis = -1;    /* Force output format update */
 		  }
 
 		  private void menuSetupInfo_Click(object sender, System.EventArgs e)

@@ -98,6 +98,14 @@ namespace McapiNet
 		{
 		}
 		#endregion
+		/// <summary>
+		/// The caption is painted by OnPaint, so a new one needs a repaint too.
+		/// </summary>
+		protected override void OnTextChanged(System.EventArgs e)
+		{
+			Invalidate();
+			base.OnTextChanged(e);
+		}
 		protected override void OnPaint(System.Windows.Forms.PaintEventArgs pe)
 		{
 			Graphics g = pe.Graphics;
@@ -137,6 +145,8 @@ namespace McapiNet
 				g.DrawString(this.Text,this.Font,b,12,0); 
 				g.DrawImage(canvas,0,0,12,12);
 			}
+			canvas.Dispose();
+			b.Dispose();
 			base.OnPaint (pe);
 		}
 	}
